@@ -4,7 +4,6 @@ using System.Linq;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
 using System.Threading;
-using AppServerBridge;
 using AppServerStub;
 using Xunit;
 
