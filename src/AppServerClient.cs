@@ -117,21 +117,10 @@ namespace AppServerBridge
 
                 return pDataOut;
             }
-            catch (TimeoutException)
+            catch (TimeoutException ex)
             {
-                // Here a timeout is retried after a new login, while most other methods turn a
-                // timeout into the inactivity message.
-                InicializaServer();
-
-                object pDataOut;
-                pDataOut = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-               
-                if (pDataOut == null)
-                {
-                    return DBNull.Value;
-                }
-
-                return pDataOut;
+                // A timeout is not retried: the server may have applied the delta already.
+                throw new COMException(ex.GetType().FullName + Message);
             }
             catch (Exception ex)
             {
@@ -366,6 +355,11 @@ namespace AppServerBridge
             // a failure.
             g_valueA = valueA;
             g_valueB = valueB;
+            if (com != null)
+            {
+                // The channel being replaced is released, so reconnects do not pile up channels.
+                ((IClientChannel)com).Abort();
+            }
             com = new ServiceWrapper<ServiceReference.IAppServerService>(valueA, valueB).Channel;
         }
 
@@ -610,15 +604,10 @@ namespace AppServerBridge
                 pDataOUT = pOut;
                 return iOut;
             }
-            catch (TimeoutException)
+            catch (TimeoutException ex)
             {
-                InicializaServer();
-
-                object[] pIn = (object[])pDataIN;
-                object[] pOut;
-                int iOut = com.EjecutarSQL(pIn, out pOut, out pStError);
-                pDataOUT = pOut;
-                return iOut;
+                // A timeout is not retried: the server may have run the SQL already.
+                throw new COMException(ex.GetType().FullName + "  " + Message);
             }
             catch (Exception ex)
             {

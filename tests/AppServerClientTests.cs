@@ -208,12 +208,8 @@ namespace AppServerBridge.Tests
             Assert.Equal("1;Ana", GetRecords("retry", -1, out recsOut, null, ref parameters));
             Assert.Equal("ProgramLogin([\"ana\"])", received[received.Count - 2]);
 
-            Restart();
             object dataOut;
             string error;
-            Assert.Equal(1, bridge.EjecutarSQL(new object[] { "select 1" }, out dataOut, out error));
-            Assert.Equal("ProgramLogin([\"ana\"])", received[received.Count - 2]);
-
             Assert.Equal(1, bridge.ProgramLogin(new object[] { "" }, out dataOut, out error));
             Restart();
             COMException failed = Assert.Throws<COMException>(() => GetRecords("retry", -1, out recsOut, null, ref parameters));
@@ -240,6 +236,18 @@ namespace AppServerBridge.Tests
             Restart();
             COMException date = Assert.Throws<COMException>(() => bridge.BuscarFechaServidor());
             Assert.Equal("System.TimeoutException  " + Inactivity, date.Message);
+
+            // A timed-out update or SQL may have run on the server already, so it is not sent again.
+            Connect("ana");
+            Restart();
+            COMException update = Assert.Throws<COMException>(() => Store("once", "1;Ana"));
+            Assert.Equal("System.TimeoutException" + Inactivity, update.Message);
+
+            Connect("ana");
+            Restart();
+            COMException sql = Assert.Throws<COMException>(() => bridge.EjecutarSQL(new object[] { "insert" }, out dataOut, out error));
+            Assert.Equal("System.TimeoutException  " + Inactivity, sql.Message);
+            Assert.DoesNotContain(received, line => line.StartsWith("AS_ApplyUpdates") || line.StartsWith("EjecutarSQL"));
         }
     }
 }
