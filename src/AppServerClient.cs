@@ -14,7 +14,7 @@ namespace AppServerBridge
     public interface IAppServerClient
     {
      
-       void Set_Appserver(string valueA, string valueB);
+       void Set_Appserver(string host, string port);
        int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
        int Generic(object pDataIN, out object pDataOUT);
        DateTime BuscarFechaServidor();
@@ -43,8 +43,8 @@ namespace AppServerBridge
         private object g_data_in;
         private object g_data_out;
         private string g_Txterror;
-        private string g_valueA;
-        private string g_valueB;
+        private string g_host;
+        private string g_port;
         /// <summary>
         /// User-facing text shown when a call fails on a connection failure or timeout that is not
         /// retried.
@@ -63,7 +63,7 @@ namespace AppServerBridge
         /// </summary>
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_host, g_port);
 
             // A login result of 1 counts as failure here, and its error text becomes the COM
             // error. A result of 0 from a connection failure or timeout in ProgramLogin does not
@@ -349,18 +349,18 @@ namespace AppServerBridge
             }
         }
 
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string host, string port)
         {
             // The endpoint values are kept so that InicializaServer can rebuild the channel after
             // a failure.
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_host = host;
+            g_port = port;
             if (com != null)
             {
                 // The channel being replaced is released, so reconnects do not pile up channels.
                 ((IClientChannel)com).Abort();
             }
-            com = new ServiceWrapper<ServiceReference.IAppServerService>(valueA, valueB).Channel;
+            com = new ServiceWrapper<ServiceReference.IAppServerService>(host, port).Channel;
         }
 
         public int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError)
