@@ -83,8 +83,7 @@ namespace AppServerBridge
         {
             try
             {
-                object pDataOut;
-                pDataOut = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                object pDataOut = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 
                 if (pDataOut == null)
                 {
@@ -107,8 +106,7 @@ namespace AppServerBridge
                 // unwrapped.
                 InicializaServer();
 
-                object pDataOut;
-                pDataOut = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                object pDataOut = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 
                 if (pDataOut == null)
                 {
@@ -138,7 +136,7 @@ namespace AppServerBridge
 
             // DBNull becomes "", and the step below wraps it in a one-element array, so the server
             // always receives an array: DBNull turns into [""].
-            if ((Params is DBNull))
+            if (Params is DBNull)
             {
                 Params = "";
             }
@@ -159,8 +157,7 @@ namespace AppServerBridge
 
             try
             {
-                object pDataOut;
-                pDataOut = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref pParams, ref OwnerData);
+                object pDataOut = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref pParams, ref OwnerData);
 
                 // The caller's Params is set to "" after the call and does not receive the array
                 // returned by reference.
@@ -177,8 +174,7 @@ namespace AppServerBridge
             {
                 InicializaServer();
 
-                object pDataOut;
-                pDataOut = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref pParams, ref OwnerData);
+                object pDataOut = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref pParams, ref OwnerData);
                
                 Params = "";
 
@@ -188,8 +184,7 @@ namespace AppServerBridge
             {
                 InicializaServer();
 
-                object pDataOut;
-                pDataOut = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref pParams, ref OwnerData);
+                object pDataOut = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref pParams, ref OwnerData);
                
                 Params = "";
 
@@ -529,8 +524,7 @@ namespace AppServerBridge
             try
             {
                 object[] pIn = (object[])pDataIN;
-                int iOut = com.GenerarRMT(pIn);
-                return iOut;
+                return com.GenerarRMT(pIn);
             }
             catch (System.ServiceModel.FaultException ex)
             {
